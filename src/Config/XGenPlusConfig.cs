@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
 
 namespace Config
 {
@@ -18,6 +20,52 @@ namespace Config
         Include,
         [System.Xml.Serialization.XmlEnumAttribute("Exclude")]
         Exclude,
+    }
+
+    /// <summary>
+    /// Root of a config file: one GenerateFor element per assembly.
+    /// </summary>
+    [Serializable]
+    [XmlRoot(Namespace = Declarations.SchemaVersion)]
+    public class XGenPlusConfig
+    {
+        [XmlElement("GenerateFor")]
+        public List<GenerateFor> GenerateForCollection = new List<GenerateFor>();
+
+        public void Add(GenerateFor options)
+        {
+            GenerateForCollection.Add(options);
+        }
+    }
+
+    /// <summary>
+    /// Options for one assembly, with its Add elements in file order.
+    /// </summary>
+    [Serializable]
+    public class GenerateFor
+    {
+        [XmlAttribute]
+        public string Assembly;
+        [XmlAttribute]
+        public string CopyTo;
+        [XmlAttribute]
+        public bool Nocompile;
+        [XmlAttribute]
+        public bool Nogenerate;
+        [XmlElement("Add")]
+        public List<Add> AddCollection = new List<Add>();
+    }
+
+    /// <summary>
+    /// One assembly added to the reference, include or exclude list.
+    /// </summary>
+    [Serializable]
+    public class Add
+    {
+        [XmlAttribute]
+        public AddCommand Command;
+        [XmlAttribute]
+        public string Value;
     }
 
     public struct Declarations

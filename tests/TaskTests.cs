@@ -102,9 +102,11 @@ public class TaskTests : IDisposable
         Compile("Shop", "namespace Shop { [System.Xml.Serialization.XmlRoot] public class Order { "
             + "public Second.Item[] Items; public System.Drawing.Point At; } }",
             Bin("Second.dll"), "System.Drawing.dll");
+        Compile("Extra", "namespace Extra { [System.Xml.Serialization.XmlRoot] public class Note { } }");
         string log;
-        Assert.True(Build("AssemblyName='Shop.dll' From='bin' ReferenceList='System.Drawing.dll'", out log), log);
+        Assert.True(Build("AssemblyName='Shop.dll' From='bin' ReferenceList='System.Drawing.dll' IncludeList='Extra.dll'", out log), log);
         Assert.Contains("class ItemSerializer", File.ReadAllText(Bin("Shop.XmlSerializers.cs")));
+        Assert.Contains("class NoteSerializer", File.ReadAllText(Bin("Shop.XmlSerializers.cs")));
         Assert.Contains("Type: Second.Item", log);
 
         Assert.True(Build("AssemblyName='Shop.dll' From='bin' ExcludeList='Second.dll' NoCompile='true'", out log), log);

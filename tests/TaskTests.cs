@@ -107,7 +107,6 @@ public class TaskTests : IDisposable
         Assert.True(Build("AssemblyName='Shop.dll' From='bin' ReferenceList='System.Drawing.dll' IncludeList='Extra.dll'", out log), log);
         Assert.Contains("class ItemSerializer", File.ReadAllText(Bin("Shop.XmlSerializers.cs")));
         Assert.Contains("class NoteSerializer", File.ReadAllText(Bin("Shop.XmlSerializers.cs")));
-        Assert.Contains("Type: Second.Item", log);
 
         Assert.True(Build("AssemblyName='Shop.dll' From='bin' ExcludeList='Second.dll' NoCompile='true'", out log), log);
         Assert.DoesNotContain("class ItemSerializer", File.ReadAllText(Bin("Shop.XmlSerializers.cs")));

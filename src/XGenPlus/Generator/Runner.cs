@@ -52,8 +52,9 @@ namespace XGenPlus.Generator
             search.Add(assemblyFile);
             foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
             {
-                if (File.Exists(Path.Combine(folder, reference.Name + ".dll")))
-                    search.Add(Path.Combine(folder, reference.Name + ".dll"));
+                string file = Path.Combine(folder, reference.Name + ".dll");
+                if (File.Exists(file))
+                    search.Add(file);
             }
             foreach (string include in p.IncludeList)
                 search.Add(Locate(folder, include));

@@ -31,8 +31,7 @@ namespace XGenPlus.Config
             {
                 // Adds follow a fixed order, references then includes then excludes, each list
                 // kept in its own order.
-                int i = 0;
-                for(i=0; i< p.ReferenceList.Count; i++)
+                for (int i = 0; i < p.ReferenceList.Count; i++)
                 {
                     Add add = new Add();
                     add.Command = AddCommand.Reference;
@@ -44,8 +43,7 @@ namespace XGenPlus.Config
             // Add Include list to the collection
             if (p.IncludeList != null)
             {
-                int i = 0;
-                for(i =0; i< p.IncludeList.Count; i++)
+                for (int i = 0; i < p.IncludeList.Count; i++)
                 {
                     Add add = new Add();
                     add.Command = AddCommand.Include;
@@ -57,8 +55,7 @@ namespace XGenPlus.Config
             // Add exclude list to the collection
             if (p.ExcludeList != null)
             {
-                int i = 0;
-                for (i = 0; i < p.ExcludeList.Count; i++)
+                for (int i = 0; i < p.ExcludeList.Count; i++)
                 {
                     Add add = new Add();
                     add.Command = AddCommand.Exclude;
@@ -82,7 +79,7 @@ namespace XGenPlus.Config
         public static Parameters GetConfig(string file)
         {
             Parameters configToReturn = new Parameters();
-            XGenPlusConfig config = new XGenPlusConfig();
+            XGenPlusConfig config;
 
             using(StreamReader sr = new StreamReader(file))
             {

@@ -105,8 +105,8 @@ public class XGenPlusTask:Task
         {
             p.ReferenceList.Clear();
             // A null array throws here; an empty array just clears the list.
-            foreach (string i in value)
-                p.ReferenceList.Add(i);
+            foreach (string reference in value)
+                p.ReferenceList.Add(reference);
         }
     }
 
@@ -122,8 +122,8 @@ public class XGenPlusTask:Task
         set
         {
             p.IncludeList.Clear();
-            foreach (string i in value)
-                p.IncludeList.Add(i);
+            foreach (string include in value)
+                p.IncludeList.Add(include);
         }
     }
 
@@ -139,8 +139,8 @@ public class XGenPlusTask:Task
         set
         {
             p.ExcludeList.Clear();
-            foreach (string i in value)
-                p.ExcludeList.Add(i);
+            foreach (string exclude in value)
+                p.ExcludeList.Add(exclude);
         }
     }
 

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 namespace Config
 {
     /// <summary>
-    /// Enumerated type for add command ina  config file
+    /// Enumerated type for add command in a config file
     /// </summary>
     [Serializable]
     public enum AddCommand

@@ -25,7 +25,6 @@ namespace Config
     /// <summary>
     /// Root of a config file: one GenerateFor element per assembly.
     /// </summary>
-    [Serializable]
     [XmlRoot(Namespace = Declarations.SchemaVersion)]
     public class XGenPlusConfig
     {
@@ -41,7 +40,6 @@ namespace Config
     /// <summary>
     /// Options for one assembly, with its Add elements in file order.
     /// </summary>
-    [Serializable]
     public class GenerateFor
     {
         [XmlAttribute]
@@ -59,7 +57,6 @@ namespace Config
     /// <summary>
     /// One assembly added to the reference, include or exclude list.
     /// </summary>
-    [Serializable]
     public class Add
     {
         [XmlAttribute]
